@@ -51,8 +51,7 @@ namespace ZilSistemi.Core.Services
             if (!deviceService.PingDevice())
             {
                 form.deviceIdLabel.Text = "Cihaz ID: -";
-                MessageBox.Show("Cihaz yanıt vermedi.\n\nLütfen cihazın bağlı ve açık olduğundan emin olun.",
-                    baslik, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                CihazYanitVermedi();
                 return;
             }
 
@@ -74,6 +73,12 @@ namespace ZilSistemi.Core.Services
             if (deviceService != null) return true;
             MessageBox.Show("Lütfen önce Com Port seçiniz.", baslik, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             return false;
+        }
+
+        private void CihazYanitVermedi()
+        {
+            MessageBox.Show("Cihaz yanıt vermedi.\n\nLütfen cihazın bağlı ve açık olduğundan emin olun.",
+                baslik, MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 
         private void saatGonderButon_Click(object? sender, EventArgs e)
@@ -100,8 +105,7 @@ namespace ZilSistemi.Core.Services
             if (!PortSecili()) return;
             if (deviceId == null)
             {
-                MessageBox.Show("Cihaz yanıt vermedi.\n\nLütfen cihazın bağlı ve açık olduğundan emin olun.",
-                    baslik, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                CihazYanitVermedi();
                 return;
             }
             new CalibrationForm(deviceService, calibrationStorage, deviceId.Value).ShowDialog(form);
