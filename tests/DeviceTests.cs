@@ -61,7 +61,7 @@ namespace ZilSistemi.Tests
                     Text = $"Slot {i}",
                     Checked = (i + day) % 3 == 0,
                     Time = new DateTime(2000, 1, 1, (i + day) % 24, (i * 7 + day) % 60, 0),
-                    Duration = ((i + day) % 30 + 1).ToString()
+                    Duration = ((i * 5 + day) % 99 + 1).ToString()
                 }).ToList());
             var read = new AlarmStorage(Path.Combine(folder, "read.json"));
 

@@ -60,6 +60,29 @@ namespace ZilSistemi.Tests
         }
 
         [Fact]
+        public void AlarmSlot_TickEnablesTheRowAndLeaveNormalisesTheDuration()
+        {
+            var slot = form.calendar.Slots[0];
+            slot.Check.Checked = true;
+            Assert.True(slot.Time.Enabled);
+            Assert.True(slot.Duration.Enabled);
+
+            slot.Duration.Focus();
+            slot.Duration.Text = "150";
+            form.calendar.Slots[1].Check.Focus();
+            Assert.Equal("99", slot.Duration.Text);
+
+            slot.Duration.Focus();
+            slot.Duration.Text = "";
+            form.calendar.Slots[1].Check.Focus();
+            Assert.Equal("3", slot.Duration.Text);
+
+            slot.Check.Checked = false;
+            Assert.False(slot.Time.Enabled);
+            Assert.False(slot.Duration.Enabled);
+        }
+
+        [Fact]
         public void Sunday_HidesSlot24()
         {
             form.pazarButon.PerformClick();

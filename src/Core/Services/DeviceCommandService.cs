@@ -449,7 +449,7 @@ namespace ZilSistemi.Core.Services
                 pos += 2;
                 int minute = int.Parse(digits.Substring(pos, 2));
                 // 🔹 VALIDASYON
-                if (duration > 30 || duration < 0) return fallback;
+                if (duration > 99 || duration < 0) return fallback;
                 if (enable < 0 || enable > 1) return fallback;
                 // A reply carrying a different slot number is rejected, so it is never stored
                 // under the requested slot.
