@@ -533,7 +533,7 @@ namespace ZilSistemi.Core.Services
         {
             string resetCalibrationCommand = $"%OR{DeviceId}**";
             string response = portManager.ReadData(resetCalibrationCommand, portNumber, 800);
-            return true;
+            return !string.IsNullOrWhiteSpace(response) && response.Contains("O");
         }
 
         /// <summary>

@@ -109,8 +109,9 @@ namespace ZilSistemi.UI.Forms
                 return;
             }
 
-            // A null or non-bool result counts as failure.
-            bool success = (e.Result is bool b) ? b : false;
+            // An error in the work, or a null or non-bool result, counts as failure; Result
+            // rethrows the error, so it is read only when there is none.
+            bool success = e.Error == null && e.Result is bool b && b;
 
             progressLabel.Text = success
                 ? (isSending ? "Bütün Alarmlar Gönderildi." : "Bütün Alarmlar Alındı.")
