@@ -38,7 +38,7 @@ namespace ZilSistemi.Tests
         [Fact]
         public void DeviceTime_IsSentAndReadBack()
         {
-            Assert.True(service.setDeviceTime(DateTime.Now));
+            Assert.True(service.SetDeviceTime(DateTime.Now));
 
             var deviceTime = service.GetDeviceTime();
             Assert.NotNull(deviceTime);

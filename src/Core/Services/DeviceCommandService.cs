@@ -87,7 +87,7 @@ namespace ZilSistemi.Core.Services
         /// </summary>
         /// <param name="pcTime">The pc time.</param>
         /// <returns></returns>
-        public bool setDeviceTime(DateTime pcTime)
+        public bool SetDeviceTime(DateTime pcTime)
         {
             try
             {

@@ -84,7 +84,7 @@ namespace ZilSistemi.Core.Services
         private void saatGonderButon_Click(object? sender, EventArgs e)
         {
             if (!PortSecili()) return;
-            if (deviceService.setDeviceTime(DateTime.Now))
+            if (deviceService.SetDeviceTime(DateTime.Now))
                 MessageBox.Show("PC Saati Cihaza Gönderildi.", baslik, MessageBoxButtons.OK, MessageBoxIcon.Information);
             else
                 MessageBox.Show("Saat Cihaza Gönderilemedi.", baslik, MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -46,7 +46,7 @@ namespace ZilSistemi.UI.Forms
             // button stays enabled.
             if (result == DialogResult.Yes)
             {
-                bool timeSent = deviceService.setDeviceTime(DateTime.Now);
+                bool timeSent = deviceService.SetDeviceTime(DateTime.Now);
 
                 if (!timeSent)
                 {
