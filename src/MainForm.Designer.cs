@@ -257,7 +257,7 @@ namespace ZilSistemi
             this.roleSureLabel.Text = "3 sn";
             this.timer.Enabled = true;
             this.timer.Interval = 1000;
-            this.timer.Tick += new System.EventHandler(this.timer1_Tick);
+            this.timer.Tick += new System.EventHandler(this.timer_Tick);
             this.groupBox4.BackColor = SystemColors.ButtonFace;
             this.groupBox4.Controls.Add(this.pazartesiAlButon);
             this.groupBox4.Controls.Add(this.pazarButon);
@@ -459,7 +459,7 @@ namespace ZilSistemi
             this.Name = "MainForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "MW-220 Zil Sistemi Konfigürasyonu";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.MainForm_Load);
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.MainForm_FormClosed);
             this.panel1.ResumeLayout(false);
             this.panel1.PerformLayout();

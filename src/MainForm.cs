@@ -74,7 +74,7 @@ public partial class MainForm : Form
     }
 
     // ================= FORM LOAD =================
-    private void Form1_Load(object sender, EventArgs e)
+    private void MainForm_Load(object sender, EventArgs e)
     {
         timer.Start(); // Saat timer başlat
         RefreshAvailablePorts(); // Portları combobox’a ekle
@@ -129,7 +129,7 @@ public partial class MainForm : Form
         }
     }
 
-    private void timer1_Tick(object sender, EventArgs e)
+    private void timer_Tick(object sender, EventArgs e)
     {
         pcSaat.Text = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss dddd");
     }
