@@ -180,8 +180,7 @@ namespace ZilSistemi.Core.Services
             if (seconds < 1) seconds = 1;
             if (seconds > 30) seconds = 30;
 
-            string Time = $"{seconds:D2}"; 
-            string command = $"%DT{DeviceId}{Time}**";
+            string command = $"%DT{DeviceId}{seconds:D2}**";
             
             bool success = false;
             // An upper- or lowercase O in any reply counts as success; three tries of 250 ms each.
@@ -437,9 +436,9 @@ namespace ZilSistemi.Core.Services
             {
                 int pos = 0;
                 pos += 3; // skip id
-                int devslot = int.Parse(digits.Substring(pos, 1));
+                int day = int.Parse(digits.Substring(pos, 1));
                 pos += 1;
-                int id_slot = int.Parse(digits.Substring(pos, 2));
+                int slot = int.Parse(digits.Substring(pos, 2));
                 pos += 2;
                 int enable = int.Parse(digits.Substring(pos, 1));
                 pos += 1;
@@ -448,12 +447,12 @@ namespace ZilSistemi.Core.Services
                 int hour = int.Parse(digits.Substring(pos, 2));
                 pos += 2;
                 int minute = int.Parse(digits.Substring(pos, 2));
-                // 🔹 VALIDASYON
+                // VALIDASYON
                 if (duration > 99 || duration < 0) return fallback;
                 if (enable < 0 || enable > 1) return fallback;
                 // A reply carrying a different slot number is rejected, so it is never stored
                 // under the requested slot.
-                if (id_slot != slotNo) return fallback;
+                if (slot != slotNo) return fallback;
                 if (minute > 59) return fallback;
                 if (hour > 23) return fallback;
 
@@ -462,7 +461,7 @@ namespace ZilSistemi.Core.Services
                 // Only the time of day is meaningful; the date part is constant.
                 return new AlarmData
                 {
-                    Text = $"Slot {id_slot}",
+                    Text = $"Slot {slot}",
                     Checked = enable == 1,
                     Duration = duration.ToString(),
                     Time = new DateTime(2000, 1, 1, hour, minute, 0)
@@ -602,7 +601,7 @@ namespace ZilSistemi.Core.Services
             // Convert.ToInt32 also rounds halves to even, so 2.5 becomes 2.
             int value = Convert.ToInt32(offset);
 
-            // ✅ neg → +128 (2's complement)
+            // neg → +128 (2's complement)
             byte byteVal;
             // Negatives are stored as value + 128, the inverse of ParseCalibrationSeconds: -1
             // becomes 127 and -64 becomes 64.
@@ -611,10 +610,10 @@ namespace ZilSistemi.Core.Services
             else
                 byteVal = (byte)value;
 
-            // ✅ 7-bit binary, left padded with 0
+            // 7-bit binary, left padded with 0
             string offsetBinary = Convert.ToString(byteVal, 2).PadLeft(7, '0');
 
-            // ✅ SR=0 → always 0
+            // SR=0 → always 0
             return $"%SC{DeviceId}0{offsetBinary}**";
         }
     }
