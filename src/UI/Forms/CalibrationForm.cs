@@ -101,18 +101,18 @@ namespace ZilSistemi.UI.Forms
             int deviationSec = (int)(deviceTime.Value - gercekSaat).TotalSeconds;
             int gecenSaniye = (int)(gercekSaat - ilkOlcumTarihi).TotalSeconds;
 
-            var ratePpm = deviceService.CalculateOffset(deviationSec, gecenSaniye);
+            var offset = deviceService.CalculateOffset(deviationSec, gecenSaniye);
             // The value sent is limited to the range -64..63.
-            if (ratePpm > 63)
+            if (offset > 63)
             {
-                ratePpm = 63;
+                offset = 63;
             }
-            else if (ratePpm < -64)
+            else if (offset < -64)
             {
-                ratePpm = -64;
+                offset = -64;
             }
 
-            var scCommand = deviceService.BuildSC(ratePpm);
+            var scCommand = deviceService.BuildSC(offset);
 
             bool commandSucceeded = false;
 
@@ -148,11 +148,11 @@ namespace ZilSistemi.UI.Forms
 
             // The result is stored whether or not the device confirmed. A zero deviation is
             // reported as "ahead".
-            string result2 = deviationSec >= 0
+            string resultText = deviationSec >= 0
                 ? $"Cihaz {deviationSec} saniye ilerideydi, yavaşlatıldı."
                 : $"Cihaz {Math.Abs(deviationSec)} saniye gerideydi, hızlandırıldı.";
 
-            calibrationStorage.SaveCalibrationResult(currentDeviceId, gercekSaat, result2);
+            calibrationStorage.SaveCalibrationResult(currentDeviceId, gercekSaat, resultText);
 
             ikinciOlcum.Enabled = false;
         }
